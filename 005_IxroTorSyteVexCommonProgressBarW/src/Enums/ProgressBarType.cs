@@ -1,0 +1,17 @@
+using PostSharp;
+using PostSharp.Aspects;
+using PostSharp.Extensibility;
+using PostSharp.Reflection;
+using PostSharp.Serialization;
+
+namespace IxroTor.SyteVex.Common.ProgressBarWindow.Enums
+{
+    /// <summary>
+    /// Selects between the standard dual bar and the compact single bar.
+    /// </summary>
+    public enum ProgressBarType
+    {
+        StandardDualBar,
+        MiniSingleBar,
+    };
+}
