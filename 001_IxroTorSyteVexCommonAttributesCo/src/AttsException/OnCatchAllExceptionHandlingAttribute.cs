@@ -61,6 +61,14 @@ namespace IxroTor.SyteVex.Common.AttributesCodeInjector.AttsException
         }
 
         /// <summary>
+        /// No fallback value and no user message: a failure is logged and the method returns its
+        /// default.
+        /// </summary>
+        public OnCatchAllExceptionHandlingAttribute()
+        {
+        }
+
+        /// <summary>
         /// With this constructor UserFriendlyErrorMessage stays null, so no user message is raised
         /// on failure.
         /// </summary>

@@ -33,6 +33,13 @@ namespace IxroTor.SyteVex.Common.AttributesCodeInjector.AttsThreading
         public bool Asynchronous { get; set; }
 
         /// <summary>
+        /// Ensures that the method is called in GUI thread, at DispatcherPriority.Normal.
+        /// </summary>
+        public GuiThreadAttribute() : this(DispatcherPriority.Normal)
+        {
+        }
+
+        /// <summary>
         /// Ensures that the method is called in GUI thread.
         /// </summary>
         public GuiThreadAttribute(DispatcherPriority dispatcherPriority)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using IxroTor.SyteVex.Common.AttributesCodeInjector.Interfaces;
 using Microsoft.Practices.EnterpriseLibrary.Common.Configuration;
 using Microsoft.Practices.EnterpriseLibrary.Logging;
-using Microsoft.Practices.Unity;
+using Unity;
 using PostSharp.Aspects;
 
 namespace IxroTor.SyteVex.Common.AttributesCodeInjector.AttsUnity
