@@ -241,9 +241,7 @@ namespace IxroTor.SyteVex.Common.FileProcessor
 		public static long CalculateFileChunkQuantity(string filePath)
 		{
 			var filesize = GetFileLength(filePath);
-			// Integer division counts only whole chunks, so a 12 MB file gives 2, not the 3 files
-			// LoadFileInChunks writes, and any file under 5 MB gives 0.
-			var chunkQty = filesize / ChunkSize;
+			var chunkQty = (filesize + ChunkSize - 1) / ChunkSize;
 			return chunkQty;
 		}
 
