@@ -62,8 +62,7 @@ namespace IxroTor.SyteVex.Common.AttsInjectorHelper
             {
                 Console.WriteLine(exceptionMessage);
 
-                AmazonS3Exception ex = (AmazonS3Exception)args.Exception;
-                LogAmazonS3Exception(ex);
+                LogAmazonS3Exception(new AmazonS3Exception(args.Exception.Message, args.Exception));
             }
             else if (args.Exception.GetType() == typeof(SecurityException))
             {
@@ -102,9 +101,7 @@ namespace IxroTor.SyteVex.Common.AttsInjectorHelper
             else if (amazonS3Exception.ErrorCode != null &&
                 amazonS3Exception.ErrorCode.Equals("NoSuchBucket"))
             {
-                // For NoSuchBucket ErrorMessageToDisplay stays unset, so the following event log
-                // call and handler receive a null message.
-                LogWinEventsHelper.LogErrorMessage("BucketName request does not exist on Amazon service; " +
+                amazonS3ExceptionEventArgs.ErrorMessageToDisplay = ("BucketName request does not exist on Amazon service; " +
                     amazonS3Exception.ErrorCode + " - " + amazonS3Exception.Message);
             }
             else

@@ -3,6 +3,7 @@ using System.Reflection;
 using IxroTor.SyteVex.Common.AttributesCodeInjector;
 using IxroTor.SyteVex.Common.AttributesCodeInjector.AttsUnity;
 using IxroTor.SyteVex.Common.LogWinEvents;
+using IxroTor.SyteVex.Common.MEFLogger;
 using IxroTor.SyteVex.Common.MEFLoggerInterfaces.Enums;
 using IxroTor.SyteVex.Common.MEFLoggerInterfaces.Interfaces;
 using PostSharp.Extensibility;
@@ -55,6 +56,13 @@ namespace IxroTor.SyteVex.Common.AttsInjectorHelper
 
         static event Action _resetTraceListenerIds;
         public static bool IsRunningInWcfService { get; private set; }
+
+        /// <summary>
+        /// Logs to the EverNoteDropper logger type.
+        /// </summary>
+        public OnMefLoggerAttribute() : this(LoggerTypeEnum.EverNoteDropper, "EverNoteDropper")
+        {
+        }
 
         public OnMefLoggerAttribute(LoggerTypeEnum loggerType, string attributeKeyName)
         {
@@ -187,6 +195,30 @@ namespace IxroTor.SyteVex.Common.AttsInjectorHelper
             _entireMethodName = method.DeclaringType != null 
                 ? method.DeclaringType.Name + "." + method.Name 
                 : "UnKnownType." + method.Name;
+        }
+
+        /// <summary>
+        /// The first method to run with this attribute starts the shared logger and sets the
+        /// assembly name used in the messages.
+        /// </summary>
+        public override void RuntimeInitialize(MethodBase method)
+        {
+            base.RuntimeInitialize(method);
+
+            lock (typeof(OnMefLoggerAttribute))
+            {
+                if (_miniLoggerComposition == null)
+                {
+                    _miniLoggerComposition = new LoggerCompositionContainer();
+                    Logger = _miniLoggerComposition.Logger;
+                }
+
+                if (!_getAssemblyNameChecked)
+                {
+                    _assemblyQualifiedName = method.DeclaringType != null ? method.DeclaringType.Assembly.GetName().Name : string.Empty;
+                    _getAssemblyNameChecked = true;
+                }
+            }
         }
 
         public static void OnResetTraceListenerIds()

@@ -1,0 +1,8 @@
+namespace IxroTor.SyteVex.Common.MEFLoggerInterfaces.Enums
+{
+    public enum MessageTypeEnum
+    {
+        Information,
+        Error
+    }
+}
