@@ -6,9 +6,7 @@ using IxroTor.SyteVex.Common.ProgressBarUserControl;
 using IxroTor.SyteVex.Common.AttributesCodeInjector.AttsThreading;
 using IxroTor.SyteVex.Common.AttributesCodeInjector.AttsException;
 using System.ComponentModel;
-using IxroTor.SyteVex.Common.AttributesCodeInjector.Config;
 using System.Windows.Threading;
-using IxroTor.SyteVex.Common.ProgressBarInterface.ProgressBarIPC;
 
 namespace IxroTor.SyteVex.Common.ProgressBarWindow
 {

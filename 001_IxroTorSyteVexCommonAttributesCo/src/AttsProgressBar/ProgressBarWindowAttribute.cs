@@ -28,6 +28,10 @@ namespace IxroTor.SyteVex.Common.AttributesCodeInjector.AttsProgressBar
         /// </summary>
         public bool ReturnTaskHandle { set; get; }
 
+        public bool ShowCancelButton { set; get; }
+
+        public ProgressBarNumberEnum NumberType { set; get; }
+
         public ProgressBarWindowAttribute()
         {
 
@@ -53,9 +57,9 @@ namespace IxroTor.SyteVex.Common.AttributesCodeInjector.AttsProgressBar
             // thread.
             var pbWindow = new ProgressBarItem();
 
-            // The task may start before the arguments below are replaced. The method body runs on
-            // a background thread and must reach the window only through ProgressBarItem.
-            var task = Task.Factory.StartNew(DoOnInvokeTask, args);
+            // Started once the arguments below are replaced. The method body runs on a background
+            // thread and must reach the window only through ProgressBarItem.
+            var task = new Task(DoOnInvokeTask, args);
 
             // Position 0 is always overwritten with the window, so any value the caller passed
             // there is lost. CompileTimeValidate requires that parameter to be there.
@@ -65,6 +69,8 @@ namespace IxroTor.SyteVex.Common.AttributesCodeInjector.AttsProgressBar
             {
                 args.Arguments[1] = task;
             }
+
+            task.Start();
 
             #endregion
 

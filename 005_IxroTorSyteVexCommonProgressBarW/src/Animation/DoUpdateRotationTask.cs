@@ -25,6 +25,7 @@ namespace IxroTor.SyteVex.Common.ProgressBarWindow.Animation
             // recent task's token.
             _tokenSource = new CancellationTokenSource();
             var cancellationToken = _tokenSource.Token;
+            _cancelRotationTaskAction = false;
 
             return Task.Factory.StartNew(
                 DoTaskActionCallback,
@@ -42,8 +43,7 @@ namespace IxroTor.SyteVex.Common.ProgressBarWindow.Animation
         {
             if (_tokenSource != null)
                 _tokenSource.Cancel(false);
-            // This flag is never cleared, so once stopped, a later task on the same instance
-            // returns true without rotating.
+            // Cleared again when the next task starts.
             _cancelRotationTaskAction = true;
         }
 

@@ -1,8 +1,6 @@
 using PostSharp;
 using PostSharp.Aspects;
 using PostSharp.Extensibility;
-using PostSharp.Reflection;
-using PostSharp.Serialization;
 
 namespace IxroTor.SyteVex.Common.ProgressBarWindow.Enums
 {
