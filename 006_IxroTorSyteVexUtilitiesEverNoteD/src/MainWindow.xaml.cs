@@ -75,8 +75,8 @@ namespace IxroTor.SyteVex.Utilities.EverNoteDropper
             _dropperLogPath = commonAppData + @"\" + @"IxroTor\EverNoteDropper" + @"\";
             _everNoteTrackerPath = commonAppData + @"\" + @"IxroTor\EverNoteDropper" + @"\" + @"TrackerData" + @"\";
 
-            // Folder names are read from the text boxes once, at construction. Edits made later
-            // change the names used by the copy loop but not these stored paths.
+            // Folder names are read from the text boxes here; a sync takes the source path from
+            // the current name again.
             _everNoteDropPath = _myDocPath + @"\" + EverNoteDropperFolderName + @"\";
             _everNoteSourcePath = _myDocPath + @"\" + EverNoteSourceFolderName + @"\";
 
@@ -123,6 +123,7 @@ namespace IxroTor.SyteVex.Utilities.EverNoteDropper
             // files.
             _resultsWindow.Hide();
             _resultsWindow.ClearAll();
+            _everNoteSourcePath = _myDocPath + @"\" + EverNoteSourceFolderName + @"\";
             // Tracker data is saved only after a sync reports success, so the list on disk changes
             // only at this point.
             if (DoEverNoteCompare(null, this))
@@ -139,11 +140,11 @@ namespace IxroTor.SyteVex.Utilities.EverNoteDropper
             if (mainWindow == null)
                 throw new ArgumentNullException("mainWindow");
 
-            // The fields are joined without padding and the hour is left out. Two syncs at the
-            // same minute and second of different hours on the same day get the same log name.
+            // The fields are joined without padding.
             object[] timeStamp = { DateTime.Now.Month, "_",
                 DateTime.Now.Day, "_",
                 DateTime.Now.Year, "_",
+                DateTime.Now.Hour, "_",
                 DateTime.Now.Minute, "_",
                 DateTime.Now.Second };
 
