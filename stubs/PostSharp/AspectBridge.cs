@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using AspectInjector.Broker;
@@ -95,7 +96,9 @@ namespace PostSharp
 
             foreach (var trigger in triggers)
             {
-                if (Array.IndexOf(aspects, trigger) < 0)
+                // By reference: Attribute.Equals compares field values, so a transient trigger
+                // could pass for the kept aspect and keep its finalizer.
+                if (!aspects.Any(aspect => ReferenceEquals(aspect, trigger)))
                 {
                     GC.SuppressFinalize(trigger);
                 }

@@ -25,9 +25,7 @@ namespace IxroTor.SyteVex.Common.MEFLogger
         {
             lock (_sync)
             {
-                _outputPaths[loggerType] = Path.IsPathRooted(outputPath)
-                    ? outputPath
-                    : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), outputPath);
+                _outputPaths[loggerType] = InCommonApplicationData(outputPath);
             }
         }
 
@@ -74,7 +72,7 @@ namespace IxroTor.SyteVex.Common.MEFLogger
                 string folder;
                 if (!_outputPaths.TryGetValue(LoggerTypeEnum.EverNoteDropper, out folder))
                 {
-                    folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "IxroTor");
+                    folder = InCommonApplicationData("IxroTor");
                 }
 
                 Directory.CreateDirectory(folder);
@@ -98,6 +96,14 @@ namespace IxroTor.SyteVex.Common.MEFLogger
                 _logFile.Dispose();
                 _logFile = null;
             }
+        }
+
+        /// <summary>
+        /// A relative path lies under the common application data folder; a rooted one stays.
+        /// </summary>
+        private static string InCommonApplicationData(string path)
+        {
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), path);
         }
 
         private void Write(LoggerTypeEnum loggerType, string line)
