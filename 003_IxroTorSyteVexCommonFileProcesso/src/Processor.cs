@@ -327,6 +327,7 @@ namespace IxroTor.SyteVex.Common.FileProcessor
 
 				byte[] arr = new byte[chunkSize];
 
+				Directory.CreateDirectory(Path.GetDirectoryName(outputFilePath));
 				using (FileStream fileOut = new FileStream(outputFilePath, FileMode.Create))
 				{
 					// Chunk files are numbered from 1, so the loop runs 1 to chunkQty inclusive,

@@ -128,7 +128,6 @@ namespace IxroTor.SyteVex.Tests
         public void SplitIntoChunksAndReassembleGivesTheSourceBack()
         {
             var source = MakeFile("big.bin", 12 * 1024 * 1024);
-            Directory.CreateDirectory(Path.Combine(_folder, "AssemblyTest"));
 
             var written = Processor.LoadFileInChunks(source).Count();
             Processor.AssembleFileFromChunks(source + ".chd");
