@@ -107,16 +107,43 @@ namespace IxroTor.SyteVex.Tests
         }
     }
 
-    public class Widget
+    /// <summary>
+    /// Reached by a class-level multicast, though it has no dispatcher.
+    /// </summary>
+    [GuiThread]
+    public class NoDispatcher
+    {
+        public int Plain()
+        {
+            return 5;
+        }
+
+        public static int Static()
+        {
+            return 6;
+        }
+    }
+
+    public interface IWidget
+    {
+    }
+
+    public class Widget : IWidget
     {
     }
 
     public class WidgetUser
     {
-        public Widget Received;
+        public object Received;
 
         [AttsUnityResolver("no widget", "named", typeof(Widget))]
         public void Use(UnityContainer unity, Widget widget)
+        {
+            Received = widget;
+        }
+
+        [AttsUnityResolver("no widget", "named", typeof(IWidget))]
+        public void UseAny(UnityContainer unity, IWidget widget)
         {
             Received = widget;
         }
@@ -142,6 +169,15 @@ namespace IxroTor.SyteVex.Tests
         }
     }
 
+    public class UnwatchedBackgroundJob
+    {
+        [WorkerThread]
+        public void Run()
+        {
+            throw new InvalidOperationException("worker broke");
+        }
+    }
+
     public class AttributesCodeInjectorTests
     {
         [Fact]
@@ -155,6 +191,8 @@ namespace IxroTor.SyteVex.Tests
             Assert.True(worker.BodyRan.WaitOne(5000));
             Assert.Equal(dispatcherThreadId, worker.BodyThreadId);
             Assert.Equal(7, worker.CallOnOwnThread(worker.Failing));
+            Assert.Equal(5, new NoDispatcher().Plain());
+            Assert.Equal(6, NoDispatcher.Static());
         }
 
         [Fact]
@@ -170,6 +208,23 @@ namespace IxroTor.SyteVex.Tests
         }
 
         [Fact]
+        public void WorkerThreadLogsAFailureWhenTheTargetHasNoRunWorkerCompleted()
+        {
+            using (var trace = new TraceCollector())
+            {
+                new UnwatchedBackgroundJob().Run();
+
+                var deadline = DateTime.Now.AddSeconds(5);
+                while (!trace.All().Contains("The UnwatchedBackgroundJob.Run threw the exception - worker broke") && DateTime.Now < deadline)
+                {
+                    Thread.Sleep(20);
+                }
+
+                Assert.Contains("The UnwatchedBackgroundJob.Run threw the exception - worker broke", trace.All());
+            }
+        }
+
+        [Fact]
         public void AttsUnityResolverPutsTheNamedRegistrationAtArgumentOne()
         {
             var unity = new UnityContainer();
@@ -178,6 +233,12 @@ namespace IxroTor.SyteVex.Tests
             var user = new WidgetUser();
 
             user.Use(unity, null);
+
+            Assert.Same(registered, user.Received);
+
+            unity.RegisterInstance(typeof(IWidget), "named", registered);
+            user.Received = null;
+            user.UseAny(unity, null);
 
             Assert.Same(registered, user.Received);
         }

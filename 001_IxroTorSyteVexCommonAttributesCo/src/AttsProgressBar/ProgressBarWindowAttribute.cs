@@ -76,16 +76,19 @@ namespace IxroTor.SyteVex.Common.AttributesCodeInjector.AttsProgressBar
 
             // The caller's thread keeps handling dispatcher messages while waiting, so the window
             // can draw and respond.
-            WaitWithPumping(task);
+            try
+            {
+                WaitWithPumping(task);
+            }
+            finally
+            {
+                #region post-implementation
 
+                // Runs once the task has finished, also when it failed and WaitWithPumping throws.
+                pbWindow.CloseProgressBar(task);
 
-            #region post-implementation
-
-            // Runs only after the task has finished. If the task failed, WaitWithPumping throws
-            // first and this line is skipped.
-            pbWindow.CloseProgressBar(task);
-
-            #endregion
+                #endregion
+            }
         }
 
         /// <summary>

@@ -71,13 +71,22 @@ namespace IxroTor.SyteVex.Common.AttributesCodeInjector.AttsThreading
         }
 
         /// <summary>
+        /// A class or assembly multicast also reaches static methods and types that have no
+        /// dispatcher; the aspect is not applied to those.
+        /// </summary>
+        public override bool CompileTimeValidate(MethodBase method)
+        {
+            return !method.IsStatic && typeof(DispatcherObject).IsAssignableFrom(method.DeclaringType) && base.CompileTimeValidate(method);
+        }
+
+        /// <summary>
         /// Method invoked instead of the body of methods to which the current aspect is applied.
         /// </summary>
         /// <param name="args">Method interception args.</param>
         public override void OnInvoke(MethodInterceptionArgs args)
         {
-            // The instance is cast to DispatcherObject, so the aspect works only on instance
-            // methods of types derived from it.
+            // CompileTimeValidate keeps the aspect to instance methods of types derived from
+            // DispatcherObject.
             var dispatcherObject = (DispatcherObject) args.Instance;
 
             // On the dispatcher's own thread the body runs inline, and its exceptions go to

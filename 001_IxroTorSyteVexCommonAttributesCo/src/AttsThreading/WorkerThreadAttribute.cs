@@ -15,7 +15,7 @@ namespace IxroTor.SyteVex.Common.AttributesCodeInjector.AttsThreading
         [NonSerialized] private string _entireMethodName;
         /// <summary>
         /// Imports an optional RunWorkerCompleted member from the target class. When the class has
-        /// none, the field stays null and completion raises nothing.
+        /// none, the field stays null and an exception from the body goes to OnException.
         /// </summary>
         [ImportMember("RunWorkerCompleted", IsRequired = false, Order = ImportMemberOrder.BeforeIntroductions)]
         public RunWorkerCompletedEventHandler RunWorkCompleted;
@@ -82,6 +82,10 @@ namespace IxroTor.SyteVex.Common.AttributesCodeInjector.AttsThreading
                         {
                             RunWorkCompleted(sender1, e1);
                         }
+                        else if (e1.Error != null)
+                        {
+                            OnException(e1.Error, methodInterceptionArgs);
+                        }
                     };
 
                     bw.RunWorkerAsync();
@@ -90,7 +94,7 @@ namespace IxroTor.SyteVex.Common.AttributesCodeInjector.AttsThreading
             catch (Exception ex)
             {
                 // Only failures while building or starting the worker reach here; an exception in
-                // the body arrives as e1.Error instead.
+                // the body arrives as e1.Error instead, for RunWorkerCompleted or else OnException.
                 OnException(ex, methodInterceptionArgs);
             }
         }

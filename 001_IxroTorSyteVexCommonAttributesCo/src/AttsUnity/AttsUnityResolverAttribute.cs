@@ -72,8 +72,9 @@ namespace IxroTor.SyteVex.Common.AttributesCodeInjector.AttsUnity
 
                 // Resolves the registration named _unityResolveName; if Unity cannot resolve it,
                 // the exception is handled below.
-                var obj = unity.Resolve(_unityResolverType, _unityResolveName);
-                var entityType = Convert.ChangeType(obj, _unityResolverType);
+                // Resolve already gives an instance of _unityResolverType, also when that is an
+                // interface or base class of what is registered.
+                var entityType = unity.Resolve(_unityResolverType, _unityResolveName);
 
                 // Overwrites whatever the caller passed at position 1, so that argument serves
                 // only as a placeholder.
