@@ -7,6 +7,7 @@ using Amazon.S3;
 using IxroTor.SyteVex.Common.AttsInjectorHelper;
 using IxroTor.SyteVex.Common.MEFLoggerInterfaces.Enums;
 using IxroTor.SyteVex.Common.MEFLoggerInterfaces.Interfaces;
+using IxroTor.SyteVex.Common.ProgressBarInterface;
 using Xunit;
 using LoggerVerbosityEnum = AttsInjectorHelper.Enums.LoggerVerbosityEnum;
 
@@ -25,6 +26,50 @@ namespace IxroTor.SyteVex.Tests
             Thread.Sleep(300);
             BodyFinished = true;
             done.Set();
+        }
+    }
+
+    public class UnwaitedAsyncJob
+    {
+        public ManualResetEvent TaskCompleted { get; set; }
+
+        [AsyncTask(false)]
+        public void Work(ManualResetEvent done)
+        {
+            throw new InvalidOperationException("task broke");
+        }
+    }
+
+    public class RecordingMiniBar : IMiniProgressBar
+    {
+        public static readonly List<string> Calls = new List<string>();
+
+        public void SetHeaderText(string text)
+        {
+            lock (Calls) Calls.Add(text);
+        }
+
+        public void ShowWindow()
+        {
+        }
+
+        public void HideWindow()
+        {
+        }
+    }
+
+    public class TwoBusyMethods
+    {
+        public IMiniProgressBar MiniProgressBar { get; set; }
+
+        [OnMiniProgressBar("first", typeof(RecordingMiniBar))]
+        public void First()
+        {
+        }
+
+        [OnMiniProgressBar("second", typeof(RecordingMiniBar))]
+        public void Second()
+        {
         }
     }
 
@@ -86,6 +131,34 @@ namespace IxroTor.SyteVex.Tests
 
             Assert.True(job.BodyFinished);
             Assert.NotEqual(Thread.CurrentThread.ManagedThreadId, job.BodyThreadId);
+        }
+
+        [Fact]
+        public void AsyncTaskWithoutWaitingLogsAFailureInsideTheTask()
+        {
+            using (var trace = new TraceCollector())
+            {
+                new UnwaitedAsyncJob().Work(new ManualResetEvent(false));
+
+                var deadline = DateTime.Now.AddSeconds(5);
+                while (!trace.All().Contains("The UnwaitedAsyncJob.Work threw the exception - task broke") && DateTime.Now < deadline)
+                {
+                    Thread.Sleep(20);
+                }
+
+                Assert.Contains("The UnwaitedAsyncJob.Work threw the exception - task broke", trace.All());
+            }
+        }
+
+        [Fact]
+        public void EveryMethodWithAMiniProgressBarShowsItsHeaderInTheSharedWindow()
+        {
+            var busy = new TwoBusyMethods();
+
+            busy.First();
+            busy.Second();
+
+            lock (RecordingMiniBar.Calls) Assert.Equal(new[] { "first", "second" }, RecordingMiniBar.Calls);
         }
 
         [Fact]

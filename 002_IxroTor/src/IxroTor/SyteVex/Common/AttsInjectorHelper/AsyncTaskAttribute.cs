@@ -114,11 +114,17 @@ namespace IxroTor.SyteVex.Common.AttsInjectorHelper
                     // arrive wrapped in AggregateException.
                     task.Wait();
                 }
+                else
+                {
+                    // Without waiting, an exception inside the task reaches OnException when it
+                    // ends.
+                    task.ContinueWith(t => OnException(t.Exception.InnerException, methodInterceptionArgs), TaskContinuationOptions.OnlyOnFaulted);
+                }
 
             }
             catch (Exception ex)
             {
-                // Without waiting, exceptions thrown inside the task are never observed here.
+                // Without waiting, exceptions thrown inside the task are not observed here.
                 OnException(ex, methodInterceptionArgs);
             }
         }

@@ -33,8 +33,11 @@ namespace IxroTor.SyteVex.Common.AttsInjectorHelper
         /// </summary>
         [NonSerialized]
         private static Thread _threadedUiMiniProgressBar;
+        /// <summary>
+        /// Static like the UI thread that creates it, so every decorated method gets that window.
+        /// </summary>
         [NonSerialized]
-        private IMiniProgressBar _miniProgressBar;
+        private static IMiniProgressBar _miniProgressBar;
 
         readonly string _headerText;
         readonly Type _typeToCreate;
@@ -60,6 +63,7 @@ namespace IxroTor.SyteVex.Common.AttsInjectorHelper
         public override void RuntimeInitialize(MethodBase method)
         {
             base.RuntimeInitialize(method);
+            _entireMethodName = method.DeclaringType != null ? method.DeclaringType.Name + "." + method.Name : "UnKnownType." + method.Name;
 
             // Runs once per decorated method, so the check keeps later methods from starting a
             // second UI thread.
@@ -87,7 +91,7 @@ namespace IxroTor.SyteVex.Common.AttsInjectorHelper
             _threadedUiMiniProgressBar.Start();
 
             // Blocks until the UI thread has assigned the window, so RuntimeInitializeInstance
-            // never reads a null field for the first instance.
+            // never reads a null field.
             while (_miniProgressBar == null)
             {
                 Thread.Sleep(10);

@@ -42,12 +42,14 @@ namespace IxroTor.SyteVex.Common.AttsInjectorHelper
 
             ICommunicationObject communicationObject = CommunicationObject.Get();
 
-            if (args.Exception.GetType() == typeof(CommunicationException))
+            // Subclasses count too, such as a faulted channel or a protocol error; a missing
+            // endpoint has its own branch below.
+            if (args.Exception is CommunicationException && args.Exception.GetType() != typeof(EndpointNotFoundException))
             {
                 // Abort is used rather than Close, which can throw on a faulted channel.
                 if (communicationObject != null) communicationObject.Abort();
             }
-            else if (args.Exception.GetType() == typeof(TimeoutException))
+            else if (args.Exception is TimeoutException)
             {
                 if (communicationObject != null) communicationObject.Abort();
             }
