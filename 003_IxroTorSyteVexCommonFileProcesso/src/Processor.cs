@@ -225,7 +225,7 @@ namespace IxroTor.SyteVex.Common.FileProcessor
 		{
 			long length;
 
-			using (var fileStream = new FileStream(filePath, FileMode.Open))
+			using (var fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
 			{
 				length = fileStream.Length;
 			}
@@ -251,7 +251,7 @@ namespace IxroTor.SyteVex.Common.FileProcessor
 		/// <param name="filePath">The file path.</param>
 		public static IEnumerable<FileStream> LoadFileInChunks(string filePath)
 		{
-			using (var fs = new FileStream(filePath, FileMode.Open))
+			using (var fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
 			{
 				byte[] arr = new byte[ChunkSize];
 				int i = 0;
@@ -317,10 +317,12 @@ namespace IxroTor.SyteVex.Common.FileProcessor
 				// chunk files are that name plus ".N" in the same folder.
 				var filename = Path.GetFileNameWithoutExtension(fileinfo.FullName);
 				var filenamePath = Path.Combine(fileinfo.DirectoryName, filename ?? string.Empty);
-				var fs = new FileStream(filePath, FileMode.Open);
+				var fs = new FileStream(filePath, FileMode.Open, FileAccess.Read);
 				var br = new BinaryReader(fs);
 				var chunkSize = br.ReadInt32();
 				var chunkQty = br.ReadInt32();
+				// Closing the reader closes the header file too.
+				br.Close();
 
 				// for testing, don't write in same location
 				var outputFilePath = Path.Combine(fileinfo.DirectoryName + @"\AssemblyTest\", filename ?? string.Empty);
@@ -335,7 +337,7 @@ namespace IxroTor.SyteVex.Common.FileProcessor
 					for (int a = 1; a < (chunkQty + 1); a++)
 					{
 						using (FileStream fileIn = new FileStream((filenamePath + "." + a),
-														FileMode.Open))
+														FileMode.Open, FileAccess.Read))
 						{
 							// Each chunk is read whole into a buffer sized from the header's chunk
 							// size, so a chunk file larger than that size cannot fit in arr.
@@ -495,10 +497,12 @@ namespace IxroTor.SyteVex.Common.FileProcessor
 
 			var fileNameCore = Path.GetFileNameWithoutExtension(fileName);
 			List<XmlDictionaryKey<TKey>> keys;
-			LoadXmlSerializedStream<List<XmlDictionaryKey<TKey>>>(fileNameCore + "_keys.xml", locationPath, out keys);
+			if (!LoadXmlSerializedStream<List<XmlDictionaryKey<TKey>>>(fileNameCore + "_keys.xml", locationPath, out keys))
+				return false;
 
 			List<XmlDictionaryValue<TValue>> values;
-			LoadXmlSerializedStream<List<XmlDictionaryValue<TValue>>>(fileNameCore + "_values.xml", locationPath, out values);
+			if (!LoadXmlSerializedStream<List<XmlDictionaryValue<TValue>>>(fileNameCore + "_values.xml", locationPath, out values))
+				return false;
 
 			dictionary = new TDictionary();
 			for (var i = 0; i < keys.Count; i++)
@@ -677,9 +681,13 @@ namespace IxroTor.SyteVex.Common.FileProcessor
 				var myPictures = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
 				var fullPathName = Path.Combine(myPictures, bmpfileName);
 				var newFullPathName = Path.Combine(myPictures, newfilename);
-				// ExtractAssociatedIcon returns the icon tied to the file, and throws if the file
-				// is not found, before the null check is reached.
-				var iconBmp = Icon.ExtractAssociatedIcon(fullPathName);
+				// The icon is made from the bitmap's own image; a missing file throws here, before
+				// the null check is reached.
+				Icon iconBmp;
+				using (var bitmap = new Bitmap(fullPathName))
+				{
+					iconBmp = Icon.FromHandle(bitmap.GetHicon());
+				}
 
 				if (iconBmp == null)
 				{

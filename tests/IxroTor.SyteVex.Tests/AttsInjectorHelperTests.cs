@@ -153,6 +153,9 @@ namespace IxroTor.SyteVex.Tests
         [Fact]
         public void EveryMethodWithAMiniProgressBarShowsItsHeaderInTheSharedWindow()
         {
+            // The shared dispatcher first: under Mono it hangs when the window's UI thread runs
+            // its dispatcher before it.
+            Assert.NotNull(GuiWorker.Shared.Value);
             var busy = new TwoBusyMethods();
 
             busy.First();

@@ -131,6 +131,8 @@ namespace IxroTor.SyteVex.Tests
 
             var written = Processor.LoadFileInChunks(source).Count();
             Processor.AssembleFileFromChunks(source + ".chd");
+            // The header file is closed again.
+            File.Open(source + ".chd", FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
 
             Assert.Equal(Processor.CalculateFileChunkQuantity(source) + 1, written);
             Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(Path.Combine(_folder, "AssemblyTest", "big.bin")));
@@ -186,6 +188,7 @@ namespace IxroTor.SyteVex.Tests
             Assert.True(Processor.LoadDictionaryXmlSerializedStream<Dictionary<string, string>, string, string>("Tracker.xml", _folder, out loaded));
 
             Assert.Equal(tracker, loaded);
+            Assert.False(Processor.LoadDictionaryXmlSerializedStream<Dictionary<string, string>, string, string>("Absent.xml", _folder, out loaded));
         }
 
         [Fact]
@@ -194,6 +197,11 @@ namespace IxroTor.SyteVex.Tests
             Environment.SetEnvironmentVariable("XDG_PICTURES_DIR", _folder);
             using (var bitmap = new Bitmap(16, 16))
             {
+                using (var graphics = Graphics.FromImage(bitmap))
+                {
+                    graphics.Clear(Color.Red);
+                }
+
                 bitmap.Save(Path.Combine(_folder, "logo.bmp"));
             }
 
@@ -201,7 +209,7 @@ namespace IxroTor.SyteVex.Tests
 
             using (var icon = new Icon(Path.Combine(_folder, "logo.ico")))
             {
-                Assert.True(icon.Width > 0);
+                Assert.Equal(Color.Red.ToArgb(), icon.ToBitmap().GetPixel(8, 8).ToArgb());
             }
         }
     }
