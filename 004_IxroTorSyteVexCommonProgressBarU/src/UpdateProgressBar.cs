@@ -92,9 +92,9 @@ namespace IxroTor.SyteVex.Common.ProgressBarUserControl
 
         private void OnRunWorkerCompletedEventHandler(object sender1, RunWorkerCompletedEventArgs args)
         {
-            // Completion args carry the DoWork result, not the bar, so this cast gets null here
-            // and the bar is never forced to 100.
-            var po = (ProgressBar)args.UserState;
+            // Completion args carry the DoWork result, not the bar, so the bar is taken from
+            // this monitor and forced to 100.
+            var po = _progressBar;
 
             if (po != null)
                 po.Value = 100;
@@ -146,7 +146,7 @@ namespace IxroTor.SyteVex.Common.ProgressBarUserControl
                 }
             }
 
-            Thread.CurrentThread.Abort();
+            // Returning ends the work, and the worker then posts RunWorkerCompleted.
         }
     }
 }

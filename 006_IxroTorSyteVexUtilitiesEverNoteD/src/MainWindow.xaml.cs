@@ -49,14 +49,14 @@ namespace IxroTor.SyteVex.Utilities.EverNoteDropper
         {
             [OnMefLogger]
             [GuiThread(DispatcherPriority.Normal)]
-            get { return txtEverNoteSourceFolder.Text ?? "EverNote Source"; }
+            get { return string.IsNullOrEmpty(txtEverNoteSourceFolder.Text) ? "EverNote Source" : txtEverNoteSourceFolder.Text; }
         }
 
         public string EverNoteDropperFolderName
         {
             [OnMefLogger]
             [GuiThread(DispatcherPriority.Normal)]
-            get { return txtEverNoteDropFolder.Text ?? "EverNote DropBox"; }
+            get { return string.IsNullOrEmpty(txtEverNoteDropFolder.Text) ? "EverNote DropBox" : txtEverNoteDropFolder.Text; }
         }
 
         public MainWindow()
@@ -208,29 +208,30 @@ namespace IxroTor.SyteVex.Utilities.EverNoteDropper
             if (mainWindow == null)
                 throw new ArgumentNullException("mainWindow");
 
-            string srcFolder = mainWindow.EverNoteSourceFolderName;
             string dstFolder = mainWindow.EverNoteDropperFolderName;
 
             var files = Directory.EnumerateFiles(directory).ToArray();
             for (int index = 0; index < files.Length; index++)
             {
                 string f = files[index];
-                // Every occurrence of the source folder name in the full path is replaced by the
-                // drop folder name. For example, "...\My Documents\EverNote Source\a\b.txt"
-                // becomes "...\My Documents\EverNote DropBox\a\b.txt", which keeps the subfolder
-                // layout under the drop folder.
-                string destFile = f.Replace(srcFolder, dstFolder);
+                // The path below the source folder the sync walks is put under the drop folder.
+                // For example, "...\My Documents\EverNote Source\a\b.txt" becomes
+                // "...\My Documents\EverNote DropBox\a\b.txt", which keeps the subfolder layout.
+                string destFile = _myDocPath + @"\" + dstFolder + @"\" + f.Substring(_everNoteSourcePath.Length);
                 OnMefLoggerAttribute.Logger.WriteItem(LoggerTypeEnum.EverNoteDropper, string.Format("File to compare -> {0}; ", f), false);
 
                 // Files are matched by full path only. A file that changes after it has been
                 // copied keeps its key and is skipped.
                 if (!EverNoteTrackerDictionary.ContainsKey(f))
                 {
-                    // The path is recorded before the copy is attempted.
-                    EverNoteTrackerDictionary.AddRemoveItemFromCollection(f, f, true);
-                    CopyFile(f, destFile);
-                    OnMefLoggerAttribute.Logger.WriteItem(LoggerTypeEnum.EverNoteDropper, string.Format("File copied -> {0}; ", destFile), true);
-                    _resultsWindow.AddResultsItem(string.Format("File copied -> {0}; ", destFile), isUpdateStatusBar: true, resultTextColor: Brushes.Green);
+                    // The path is recorded, and the file shown as copied, only when the copy
+                    // succeeded; a failed copy is tried again on the next sync.
+                    if (CopyFile(f, destFile))
+                    {
+                        EverNoteTrackerDictionary.AddRemoveItemFromCollection(f, f, true);
+                        OnMefLoggerAttribute.Logger.WriteItem(LoggerTypeEnum.EverNoteDropper, string.Format("File copied -> {0}; ", destFile), true);
+                        _resultsWindow.AddResultsItem(string.Format("File copied -> {0}; ", destFile), isUpdateStatusBar: true, resultTextColor: Brushes.Green);
+                    }
                 }
                 else
                 {
@@ -242,7 +243,7 @@ namespace IxroTor.SyteVex.Utilities.EverNoteDropper
         }
 
         [OnMefLogger]
-        private static void CopyFile(string file, string destFile)
+        private static bool CopyFile(string file, string destFile)
         {
             try
             {
@@ -253,6 +254,7 @@ namespace IxroTor.SyteVex.Utilities.EverNoteDropper
             {
                 _resultsWindow.AddResultsItem(String.Format("File Error -> {0}; ", destFile),
                     isUpdateStatusBar: false, resultTextColor: Brushes.Red);
+                return false;
             }
             catch (DirectoryNotFoundException)
             {
@@ -263,6 +265,8 @@ namespace IxroTor.SyteVex.Utilities.EverNoteDropper
                 Directory.CreateDirectory(fi.DirectoryName);
                 File.Copy(file, destFile, true);
             }
+
+            return true;
         }
 
         [DoNotUseLogger]
@@ -289,8 +293,8 @@ namespace IxroTor.SyteVex.Utilities.EverNoteDropper
         [OnMefLogger]
         private void EverNoteDropper_Closing(object sender, CancelEventArgs e)
         {
-            // Settings are saved on a background task while shutdown is requested right away.
-            Task.Factory.StartNew(SavePropertySettings);
+            // Settings are saved before shutdown is requested.
+            SavePropertySettings();
             // With explicit shutdown mode, closing this window does not wait on other open windows
             // such as the results window; Shutdown ends the application.
             Application.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
