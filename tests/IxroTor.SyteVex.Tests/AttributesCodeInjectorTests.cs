@@ -40,6 +40,20 @@ namespace IxroTor.SyteVex.Tests
             lock (Lines) return string.Join("\n", Lines);
         }
 
+        /// <summary>
+        /// All that has arrived once it holds the text, or after five seconds.
+        /// </summary>
+        public string AllOnceItHolds(string text)
+        {
+            var deadline = DateTime.Now.AddSeconds(5);
+            while (!All().Contains(text) && DateTime.Now < deadline)
+            {
+                Thread.Sleep(20);
+            }
+
+            return All();
+        }
+
         protected override void Dispose(bool disposing)
         {
             Trace.Listeners.Remove(this);
@@ -214,13 +228,8 @@ namespace IxroTor.SyteVex.Tests
             {
                 new UnwatchedBackgroundJob().Run();
 
-                var deadline = DateTime.Now.AddSeconds(5);
-                while (!trace.All().Contains("The UnwatchedBackgroundJob.Run threw the exception - worker broke") && DateTime.Now < deadline)
-                {
-                    Thread.Sleep(20);
-                }
-
-                Assert.Contains("The UnwatchedBackgroundJob.Run threw the exception - worker broke", trace.All());
+                const string logged = "The UnwatchedBackgroundJob.Run threw the exception - worker broke";
+                Assert.Contains(logged, trace.AllOnceItHolds(logged));
             }
         }
 

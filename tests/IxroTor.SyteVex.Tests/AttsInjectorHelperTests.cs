@@ -140,13 +140,8 @@ namespace IxroTor.SyteVex.Tests
             {
                 new UnwaitedAsyncJob().Work(new ManualResetEvent(false));
 
-                var deadline = DateTime.Now.AddSeconds(5);
-                while (!trace.All().Contains("The UnwaitedAsyncJob.Work threw the exception - task broke") && DateTime.Now < deadline)
-                {
-                    Thread.Sleep(20);
-                }
-
-                Assert.Contains("The UnwaitedAsyncJob.Work threw the exception - task broke", trace.All());
+                const string logged = "The UnwaitedAsyncJob.Work threw the exception - task broke";
+                Assert.Contains(logged, trace.AllOnceItHolds(logged));
             }
         }
 
