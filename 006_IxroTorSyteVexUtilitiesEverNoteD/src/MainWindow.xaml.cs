@@ -75,8 +75,8 @@ namespace IxroTor.SyteVex.Utilities.EverNoteDropper
             _dropperLogPath = commonAppData + @"\" + @"IxroTor\EverNoteDropper" + @"\";
             _everNoteTrackerPath = commonAppData + @"\" + @"IxroTor\EverNoteDropper" + @"\" + @"TrackerData" + @"\";
 
-            // Folder names are read from the text boxes here; a sync takes the source path from
-            // the current name again.
+            // Folder names are read from the text boxes here; a sync takes both paths from the
+            // current names again.
             _everNoteDropPath = _myDocPath + @"\" + EverNoteDropperFolderName + @"\";
             _everNoteSourcePath = _myDocPath + @"\" + EverNoteSourceFolderName + @"\";
 
@@ -124,6 +124,7 @@ namespace IxroTor.SyteVex.Utilities.EverNoteDropper
             _resultsWindow.Hide();
             _resultsWindow.ClearAll();
             _everNoteSourcePath = _myDocPath + @"\" + EverNoteSourceFolderName + @"\";
+            _everNoteDropPath = _myDocPath + @"\" + EverNoteDropperFolderName + @"\";
             // Tracker data is saved only after a sync reports success, so the list on disk changes
             // only at this point.
             if (DoEverNoteCompare(null, this))
@@ -208,8 +209,6 @@ namespace IxroTor.SyteVex.Utilities.EverNoteDropper
             if (mainWindow == null)
                 throw new ArgumentNullException("mainWindow");
 
-            string dstFolder = mainWindow.EverNoteDropperFolderName;
-
             var files = Directory.EnumerateFiles(directory).ToArray();
             for (int index = 0; index < files.Length; index++)
             {
@@ -217,7 +216,7 @@ namespace IxroTor.SyteVex.Utilities.EverNoteDropper
                 // The path below the source folder the sync walks is put under the drop folder.
                 // For example, "...\My Documents\EverNote Source\a\b.txt" becomes
                 // "...\My Documents\EverNote DropBox\a\b.txt", which keeps the subfolder layout.
-                string destFile = _myDocPath + @"\" + dstFolder + @"\" + f.Substring(_everNoteSourcePath.Length);
+                string destFile = _everNoteDropPath + f.Substring(_everNoteSourcePath.Length);
                 OnMefLoggerAttribute.Logger.WriteItem(LoggerTypeEnum.EverNoteDropper, string.Format("File to compare -> {0}; ", f), false);
 
                 // Files are matched by full path only. A file that changes after it has been
