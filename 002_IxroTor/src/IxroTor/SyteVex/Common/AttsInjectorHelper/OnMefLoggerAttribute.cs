@@ -34,6 +34,11 @@ namespace IxroTor.SyteVex.Common.AttsInjectorHelper
 
         private static bool _getAssemblyNameChecked;
 
+        private static int _liveInstances;
+
+        [NonSerialized]
+        private bool _isLive;
+
         public static ILogger Logger { get; private set; }
        
 
@@ -77,13 +82,19 @@ namespace IxroTor.SyteVex.Common.AttsInjectorHelper
         }
 
         /// <summary>
-        /// Disposes the shared static container whenever any one attribute instance is finalized,
-        /// which affects all others using it.
+        /// Disposes the shared static container when the last attribute instance that started
+        /// logging is finalized; a later RuntimeInitialize starts a new one.
         /// </summary>
         ~OnMefLoggerAttribute()
         {
-            if (_miniLoggerComposition != null)
-                ((IDisposable)_miniLoggerComposition).Dispose();
+            lock (typeof(OnMefLoggerAttribute))
+            {
+                if (_isLive && --_liveInstances == 0 && _miniLoggerComposition != null)
+                {
+                    ((IDisposable)_miniLoggerComposition).Dispose();
+                    _miniLoggerComposition = null;
+                }
+            }
         }
 
         public override void OnEntry(MethodExecutionArgs args)
@@ -207,6 +218,9 @@ namespace IxroTor.SyteVex.Common.AttsInjectorHelper
 
             lock (typeof(OnMefLoggerAttribute))
             {
+                _isLive = true;
+                _liveInstances++;
+
                 if (_miniLoggerComposition == null)
                 {
                     _miniLoggerComposition = new LoggerCompositionContainer();
