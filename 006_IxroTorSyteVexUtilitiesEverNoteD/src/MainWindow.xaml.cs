@@ -341,13 +341,13 @@ namespace IxroTor.SyteVex.Utilities.EverNoteDropper
             if (string.IsNullOrEmpty(path))
                 throw new ArgumentNullException(path);
 
-            var filePath = new FileIOPermission(FileIOPermissionAccess.AllAccess, path);
+            var permission = new FileIOPermission(FileIOPermissionAccess.AllAccess, path);
 
             // A failed demand is written to the console and not rethrown, so the caller goes on to
             // the file operation.
             try
             {
-                filePath.Demand();
+                permission.Demand();
             }
             catch (SecurityException s)
             {

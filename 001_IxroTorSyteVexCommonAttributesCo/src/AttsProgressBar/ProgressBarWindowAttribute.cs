@@ -138,14 +138,14 @@ namespace IxroTor.SyteVex.Common.AttributesCodeInjector.AttsProgressBar
         public override bool CompileTimeValidate(MethodBase method)
         {
 
-            ValidateCurrentChannelParameterExist(method);
+            ValidateRequiredParametersExist(method);
             return base.CompileTimeValidate(method);
         }
         /// <summary>
         /// check that the parameter ProgressBarItem object exist in the method
         /// </summary>
         /// <param name="method"></param>
-        private void ValidateCurrentChannelParameterExist(MethodBase method)
+        private void ValidateRequiredParametersExist(MethodBase method)
         {
             var parameters = method.GetParameters();
 

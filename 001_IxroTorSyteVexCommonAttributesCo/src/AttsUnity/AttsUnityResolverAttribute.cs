@@ -8,7 +8,7 @@ using PostSharp.Aspects;
 namespace IxroTor.SyteVex.Common.AttributesCodeInjector.AttsUnity
 {
     /// <summary>
-    /// This attribute will resolve that parameter type given, based upon 'unilResolveName' and attaches it to the 
+    /// This attribute will resolve that parameter type given, based upon 'unityResolveName' and attaches it to the 
     /// resolve type of the method.
     /// </summary>
     [Serializable, MulticastAttributeUsage(MulticastTargets.Method)]
@@ -135,7 +135,7 @@ namespace IxroTor.SyteVex.Common.AttributesCodeInjector.AttsUnity
         {
             // Runs during the PostSharp build step, so a misplaced or missing parameter fails the
             // build instead of failing at run time.
-            ValidateCurrentChannelParameterExist(method);
+            ValidateRequiredParametersExist(method);
             return base.CompileTimeValidate(method);
         }
 
@@ -147,18 +147,18 @@ namespace IxroTor.SyteVex.Common.AttributesCodeInjector.AttsUnity
         /// </summary>
         /// <param name="method"></param>
         //************************************************************************************************************************************************************
-        private void ValidateCurrentChannelParameterExist(MethodBase method)
+        private void ValidateRequiredParametersExist(MethodBase method)
         {
-            var param = method.GetParameters();
+            var parameters = method.GetParameters();
             var hasUnityContainer = false;
             var hasResolveType = false;
 
-            foreach (var t in param)
+            foreach (var parameterInfo in parameters)
             {
                 // Matched by simple type name, so any type called UnityContainer counts here.
-                if (t.ParameterType.Name.Equals("UnityContainer"))
+                if (parameterInfo.ParameterType.Name.Equals("UnityContainer"))
                 {
-                    if (t.Position != 0)
+                    if (parameterInfo.Position != 0)
                     {
                         throw new InvalidOperationException(string.Format("The parameter type {0} MUST be at position 0 for method {1}", "UnityContainer", method.Name));
                     }
@@ -168,9 +168,9 @@ namespace IxroTor.SyteVex.Common.AttributesCodeInjector.AttsUnity
 
                 // Exact type match only; a parameter declared as a base type or interface of
                 // _unityResolverType is not recognised.
-                if (t.ParameterType == _unityResolverType)
+                if (parameterInfo.ParameterType == _unityResolverType)
                 {
-                    if (t.Position != 1)
+                    if (parameterInfo.Position != 1)
                     {
                         throw new InvalidOperationException(string.Format("The parameter type {0} MUST be at position 1 for method {1}", _unityResolverType, method.Name));
                     }

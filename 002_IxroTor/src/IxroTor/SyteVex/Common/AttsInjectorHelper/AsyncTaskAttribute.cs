@@ -60,18 +60,18 @@ namespace IxroTor.SyteVex.Common.AttsInjectorHelper
         public override bool CompileTimeValidate(MethodBase method)
         {
             var parameters = method.GetParameters();
-            var hasDialogParam = false;
+            var hasManualResetEventParam = false;
             var paramIndex = 0;
             foreach (var p in parameters)
             {
                 if (p.ParameterType == typeof(ManualResetEvent))
                 {
-                    hasDialogParam = true;
+                    hasManualResetEventParam = true;
                     _manualResetEventParamIndex = paramIndex;
                 }
                 paramIndex++;
             }
-            if (!hasDialogParam)
+            if (!hasManualResetEventParam)
             {
                 throw new InvalidOperationException(string.Format(
                     "Method '{0}' being decorated MUST have a 'ManualResetEvent' parameter type!",
