@@ -98,8 +98,6 @@ namespace IxroTor.SyteVex.Common.FileProcessor
 		/// </returns>
 		public static bool SaveFile(string filePath, long fileSize, Stream fileStream, OperationProgressData progressData)
 		{
-			filePath = filePath.Replace(@"\", @"\");
-
 			try
 			{
 				// A read-only target is refused rather than overwritten, and a false return tells
@@ -134,7 +132,7 @@ namespace IxroTor.SyteVex.Common.FileProcessor
 					// Percent is worked out against the caller's fileSize, not the stream, so
 					// 16384 of 65536 bytes gives 25. A fileSize of zero makes the division give
 					// infinity or NaN.
-					var thisPct = (float)totalBytesRead / (float)fileSize;
+					var thisPct = (float)totalBytesRead / fileSize;
 					var newPct = (int)(thisPct * 100f);
 					// Progress is reported only when the whole percent changes, so at most about
 					// one call per percent rather than one per 32 KB buffer.

@@ -94,10 +94,8 @@ namespace IxroTor.SyteVex.Common.ProgressBarUserControl
         {
             // Completion args carry the DoWork result, not the bar, so the bar is taken from
             // this monitor and forced to 100.
-            var po = _progressBar;
-
-            if (po != null)
-                po.Value = 100;
+            if (_progressBar != null)
+                _progressBar.Value = 100;
         }
 
         private static void OnProgressChangedEventHandler(object s, ProgressChangedEventArgs args)

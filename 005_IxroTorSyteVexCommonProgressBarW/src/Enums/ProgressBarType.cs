@@ -1,7 +1,3 @@
-using PostSharp;
-using PostSharp.Aspects;
-using PostSharp.Extensibility;
-
 namespace IxroTor.SyteVex.Common.ProgressBarWindow.Enums
 {
     /// <summary>

@@ -91,7 +91,7 @@ namespace IxroTor.SyteVex.Common.AttsInjectorHelper
             {
                 if (_isLive && --_liveInstances == 0 && _miniLoggerComposition != null)
                 {
-                    ((IDisposable)_miniLoggerComposition).Dispose();
+                    _miniLoggerComposition.Dispose();
                     _miniLoggerComposition = null;
                 }
             }
