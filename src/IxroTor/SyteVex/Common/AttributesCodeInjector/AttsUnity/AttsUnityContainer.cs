@@ -34,7 +34,7 @@ namespace IxroTor.SyteVex.Common.AttributesCodeInjector.AttsUnity
         }
 
         /// <summary>
-        /// Add the collection of Enterprose Library Categories.
+        /// Add the collection of Enterprise Library Categories.
         /// </summary>
         /// <param name="categories">The EntLibCategories in ENUM format.</param>
         public static void AddLogEntryCategoryCollection(IEnumerable<string> categories)
